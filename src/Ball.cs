@@ -157,7 +157,7 @@ public class Ball : MonoBehaviour
        while (generateRandomStartPosition)
        {
            failedPositionSets++;
-           yPos = Random.Range((World.instance.Settings() as BallWorldSettings).generation_y_min, (World.instance.Settings() as BallWorldSettings).generation_y_max);
+           yPos = Random.Range(GameState.instance.world.Settings().generation_y_min, GameState.instance.world.Settings().generation_y_max);
            yVisualOffset = yPos;
            // Integer division widens the spawn offset by half a size every 20 failed tries. Tries
            // 1–19 add nothing and tries 20–39 add half a size, so retries move further outside the
