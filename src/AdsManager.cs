@@ -94,6 +94,13 @@ public class AdsManager
 
     public static void ShowBanner()
     {
+        if (isEnabled && isBannerHidden && !isBannerLoading)
+        {
+            isBannerLoading = true;
+            isBannerHidden = false;
+
+            ElratraKit.ShowBanner(BannerCallback);
+        }
     }
 
     static void BannerCallback(float height)
@@ -197,6 +204,28 @@ public class AdsManager
 
     public static void ShowVideo(string tag, Action onComplete)
     {
+        if (!isEnabled || IsVideoLocked() || GameStorage.getTimestamp(true) - videoLastViewed < GameSettings.instance.ads_settings.video_skip_period)
+        {
+            onComplete();
+            Debug.Log("AdsManager.ShowVideo SKIPPED");
+            return;
+        }
+
+        if (isVideoShowing)
+        {
+            Debug.Log("AdsManager.ShowVideo skipping cause of isVideoShowing");
+            return;
+        }
+
+        videoStartedAt = GameStorage.getTimestamp(true);
+
+        isVideoShowing = true;
+
+        videoComplete = onComplete;
+
+        lastVideoTag = tag;
+
+        ElratraKit.ShowInterstitial(VideoCallback);
     }
 
     static void VideoCallback()

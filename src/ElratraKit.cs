@@ -64,6 +64,7 @@ public class ElratraKit : MonoBehaviour
 
   public static void ShowBanner(System.Action<float> onBannerDisplayed)
   {
+    ElratraKitAds.ShowBanner(onBannerDisplayed);
   }
   
   public static void HideBanner()
@@ -73,6 +74,7 @@ public class ElratraKit : MonoBehaviour
   
   public static void ShowRewardedVideo(System.Action<bool> onComplete)
   {
+    ElratraKitAds.ShowRewardedVideo(onComplete);
   }
   
   public static bool IsRewardedVideoAvailable()
@@ -82,5 +84,6 @@ public class ElratraKit : MonoBehaviour
   
   public static void ShowInterstitial(System.Action onComplete)
   {
+    ElratraKitAds.ShowInterstitial(onComplete);
   }
 }

@@ -27,6 +27,12 @@ namespace ZalleNex
 
         public static void ShowBanner(System.Action<float> onBannerDisplayed)
         {
+            if (_banner == null) return;
+            
+            Debug.Log("Showing banner ...");
+            
+            _banner.OnAdShown = onBannerDisplayed;
+            _banner.Show();
         }
 
         public static void HideBanner()
@@ -84,6 +90,21 @@ namespace ZalleNex
 
         public static void ShowInterstitial(System.Action onComplete)
         {
+            if (_interstitial != null && _interstitial.IsLoaded)
+            {
+                Debug.Log("Displaying an interstitial ad ...");
+                
+                _interstitial.OnComplete = onComplete;
+                
+                _interstitial.Show();
+                
+                return;
+            }
+            
+            if (onComplete != null)
+            {
+                onComplete.Invoke();
+            }
         }
     }
 }

@@ -26,6 +26,10 @@ namespace ZalleNex
 
         public void Show()
         {
+            Debug.Log("Showing banner for ad unit " + _adUnit);
+            
+            MoPub.createBanner(_adUnit, MoPubAdPosition.BottomCenter);
+            MoPub.showBanner(_adUnit, true);
         }
 
         public void Hide()

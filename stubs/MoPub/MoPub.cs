@@ -2,6 +2,12 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+// Where a banner is placed; only the position the game asks for.
+public enum MoPubAdPosition
+{
+    BottomCenter
+}
+
 public static class MoPub
 {
     // The banner's height, in the onAdLoadedEvent that showing a banner raises.
@@ -40,6 +46,11 @@ public static class MoPub
         {
             Debug.Log("MoPub: hiding banner " + adUnitId);
         }
+    }
+
+    public static void createBanner(string adUnitId, MoPubAdPosition position)
+    {
+        Debug.Log("MoPub: creating banner " + adUnitId + " at " + position);
     }
 
     public static void destroyBanner(string adUnitId)
