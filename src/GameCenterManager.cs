@@ -16,7 +16,6 @@ public class GameCenterManager {
 	public static IEnumerator Init()
 	{
 		Debug.Log ("GameCenterManager: Init Android");
-		// Nothing sets initDone back to true, so the WaitWhile below does not finish by itself.
 		initDone = false;
 
 		GooglePlayGames.PlayGamesPlatform.DebugLogEnabled = false;
@@ -33,6 +32,7 @@ public class GameCenterManager {
 			else {
 				Debug.Log ("GameCenterManager: Failed to authenticate");
 			}
+			initDone = true;
 		});
 		yield return new WaitWhile(() => initDone == false);
 		yield return new WaitForSeconds(2.0f);

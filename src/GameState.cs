@@ -933,6 +933,16 @@ public class GameState : MonoBehaviour
             });
             storage.tutorial_upgrades = false;
         }
+
+        // The booster tutorial runs once, from tutorial_boost_level on, once a booster panel is on
+        // the bar.
+        if (world.isFirst() && storage.tutorial_booster && world.Level() >= instance.world.Settings().tutorial_boost_level &&
+            uiBoosterScrollView.GetComponentsInChildren<UIBoosterPanelScript>().Length > 0)
+        {
+            Messages.instance.RunBoosterTutorial();
+            storage.tutorial_booster = false;
+            storage.Save();
+        }
         Debug.Log("spots count after init = " + spots.Count);
 
         SaveLevel();
@@ -955,12 +965,13 @@ public class GameState : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns 0 whenever goal_coefficient is positive; only then is levelConfig.Goal() used.
+    /// With a positive goal_coefficient the goal is computed by CalcLevelGoal; otherwise it is
+    /// levelConfig.Goal().
     /// </summary>
     BigInteger GetLevelGoal()
     {
         if (levelConfig.goal_coefficient > 0)
-            return 0;
+            return CalcLevelGoal();
         return levelConfig.Goal();
     }
 
