@@ -64,6 +64,7 @@ namespace UnityEngine
         public Color startColor = Color.white;
         public Color endColor = Color.white;
 
+        /// <summary>Nothing is drawn, so a trail keeps no points: there is nothing to clear.</summary>
         public void Clear()
         {
         }

@@ -291,7 +291,7 @@ namespace UnityEngine
         /// <summary>A float from min to max, both included.</summary>
         public static float Range(float min, float max)
         {
-            return min + (float)random.NextDouble() * (max - min);
+            return min + random.Next(0, 1 << 24) / (float)((1 << 24) - 1) * (max - min);
         }
     }
 }
