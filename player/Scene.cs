@@ -217,7 +217,7 @@ public static class Scene
         Button("ok", main.transform, script.Close);
         script.panel = UI("panel", main.transform);
         script.booster = UI("booster", main.transform);
-        var ball = Prefab("UIAchievementBall", typeof(UIAchievementBall), typeof(Image));
+        var ball = UIPrefab("UIAchievementBall", typeof(UIAchievementBall), typeof(Image));
         UI("fill", ball.transform, typeof(Image));
         script.ballPrefab = ball;
         popup.SetActive(false);
