@@ -693,7 +693,7 @@ public class GameState : MonoBehaviour
                 }
                 else
                 {
-                    uiLevelTimePopup.GetComponent<UILevelTimePopup>().ShowStart(GetLevelTimeLimit(0));
+                    uiLevelTimePopup.GetComponent<UILevelTimePopup>().ShowStart(GetLevelTimeLimit(1));
                 }
 
                 showTimeLevelPopupOnAppRun = false;

@@ -32,6 +32,12 @@ public static class Harness
             field.SetValue(null, copy);
         }
         var gs = Program.Start(data ?? NewFolder(), seed);
+        // The config request is real HTTP and frames take no real time: let it answer first.
+        while (gs.uiLoading.activeSelf && Time.time < 10)
+        {
+            System.Threading.Thread.Sleep(1);
+            Engine.Frame();
+        }
         Engine.Run(1);
         return gs;
     }
