@@ -61,7 +61,8 @@ public static class Scene
         var top = UI("uiTop", canvas);
         top.GetComponent<RectTransform>().sizeDelta = new Vector2(0, 160);
         gs.uiTop = top;
-        UI("UIScoreText", top.transform, typeof(Text));
+        // The score sits in the top bar, 5.9 world units up: the score balls fly there.
+        UI("UIScoreText", top.transform, typeof(Text)).transform.localPosition = new Vector3(0, 5.9f);
         UI("UILevelText", top.transform, typeof(Text));
         gs.uiSoundButton = Button("uiSoundButton", top.transform, gs.ClickSound, typeof(Image));
         UI("icon", gs.uiSoundButton.transform, typeof(Image));
