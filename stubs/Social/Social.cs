@@ -10,8 +10,8 @@ namespace UnityEngine
         private static readonly ILocalUser _localUser = new LocalUser();
 
         // The best score of each board, and the best progress of each achievement.
-        private static readonly SortedDictionary<string, long> _scores = new SortedDictionary<string, long>(StringComparer.Ordinal);
-        private static readonly SortedDictionary<string, double> _achievements = new SortedDictionary<string, double>(StringComparer.Ordinal);
+        private static SortedDictionary<string, long> _scores = new SortedDictionary<string, long>(StringComparer.Ordinal);
+        private static SortedDictionary<string, double> _achievements = new SortedDictionary<string, double>(StringComparer.Ordinal);
 
         public static ILocalUser localUser
         {
