@@ -333,12 +333,20 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void DebugButtonDoesNothingInTheAndroidReleaseBuild()
+    public void DebugBarOpensOnlyInADebugBuildAndItsButtonsMoveTheGameOn()
     {
         var gs = Harness.Start();
-        var screen = Harness.Play("click uiDebugButton", "screen");
-        Assert.False(BuildSettings.instance.debugEnabled);
+        Assert.Equal("clicked uiDebugButton\n", Harness.Play("click uiDebugButton"));
         Assert.False(gs.uiDebugBar.activeSelf);
-        Assert.DoesNotContain("debugNext", screen);
+
+        BuildSettings.instance.debugEnabled = true;
+        Assert.Contains("debugNext", Harness.Play("click uiDebugButton", "screen"));
+        Harness.Play("click debugScore", "click debugNext", "wait 3");
+        Assert.Equal(2, gs.world.Level());
+        Assert.True(gs.world.Score() > 11000);
+        Assert.Contains("world 2 (planets)", Harness.Play("click debugWorld", "screen"));
+        Harness.Play("click debugReset", "wait 1");
+        Assert.Equal(1, gs.world.Level());
+        Assert.Equal("0", gs.world.Score().ToString());
     }
 }

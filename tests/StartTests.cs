@@ -21,4 +21,19 @@ public class StartTests
         Assert.Equal(3, gs.spots.Count);
         Assert.Contains("ball panel 1:", screen);
     }
+
+    [Fact]
+    public void TheConfigCacheComesBeforeTheBundledConfigWhenTheServerCannotBeReached()
+    {
+        var data = Harness.NewFolder();
+        var bundled = File.ReadAllText(Path.Combine(Resources.folder, "config_1.0.json"));
+        File.WriteAllText(Path.Combine(data, "webloader_config_1.0.cache"),
+            bundled.Replace("\"code\": \"level\", \"text_en\": \"Level\"", "\"code\": \"level\", \"text_en\": \"Stage\""));
+        Harness.Start(data);
+        Assert.Contains("Stage 1", Harness.Play("screen"));
+
+        File.WriteAllText(Path.Combine(data, "webloader_config_1.0.cache"), "");
+        Harness.Start(data);
+        Assert.Contains("Level 1", Harness.Play("screen"));
+    }
 }
