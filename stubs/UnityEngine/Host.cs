@@ -34,10 +34,8 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXPlayer,
-        WindowsPlayer,
         IPhonePlayer,
-        Android,
-        LinuxPlayer
+        Android
     }
 
     public enum SystemLanguage
@@ -115,22 +113,17 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
+        Stationary
     }
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }
 
     public enum KeyCode
     {
-        None,
         Space = 32
     }
 
@@ -155,9 +148,9 @@ namespace UnityEngine
         public static void SetTouches(params Vector2[] positions)
         {
             touches.Clear();
-            for (var i = 0; i < positions.Length; i++)
+            foreach (var position in positions)
             {
-                touches.Add(new Touch { fingerId = i, position = positions[i], phase = TouchPhase.Began });
+                touches.Add(new Touch { position = position, phase = TouchPhase.Began });
             }
         }
 
@@ -188,7 +181,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         private static Camera current;
-        public bool orthographic = true;
         public float orthographicSize = 6.67f;
 
         public static Camera main
