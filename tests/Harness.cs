@@ -49,6 +49,20 @@ public static class Harness
         return dir;
     }
 
+    /// <summary>A data folder (a new one unless given) holding the save.</summary>
+    public static string Folder(GameStorage storage, string data = null)
+    {
+        data = data ?? NewFolder();
+        File.WriteAllText(Path.Combine(data, "game.json"), JsonUtility.ToJson(storage));
+        return data;
+    }
+
+    /// <summary>The save in the data folder.</summary>
+    public static GameStorage Stored(string data)
+    {
+        return JsonUtility.FromJson<GameStorage>(File.ReadAllText(Path.Combine(data, "game.json")));
+    }
+
     /// <summary>Runs the player's commands, one a line, and returns what they print.</summary>
     public static string Play(params string[] commands)
     {

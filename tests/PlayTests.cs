@@ -12,10 +12,8 @@ public class PlayTests
     /// <summary>A data folder with the save in it; its tutorials are done, so none pauses the play.</summary>
     static string Saved(GameStorage storage)
     {
-        var data = Harness.NewFolder();
         storage.tutorial_upgrades = storage.tutorial_unlocks = storage.tutorial_booster = false;
-        File.WriteAllText(Path.Combine(data, "game.json"), JsonUtility.ToJson(storage));
-        return data;
+        return Harness.Folder(storage);
     }
 
     static GameStorageSpot SavedSpot(int ball, int spot, int goal)
@@ -180,7 +178,7 @@ public class PlayTests
             Engine.Run(2.5f);
         });
 
-        Assert.Equal(7, JsonUtility.FromJson<GameStorage>(File.ReadAllText(Path.Combine(data, "game.json"))).level);
+        Assert.Equal(7, Harness.Stored(data).level);
         Assert.Contains("PlayOneShot first_win", log);
         Assert.StartsWith("<color=#ff4d4d>L</color><color=#4da6ff>E</color>", gs.uiBigText.GetComponent<Text>().text);
         var screen = Harness.Play("screen");

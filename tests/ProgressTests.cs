@@ -7,14 +7,6 @@ using Xunit;
 
 public class ProgressTests
 {
-    /// <summary>A data folder holding the save; tutorials off unless the test turns them on.</summary>
-    static string Saved(GameStorage storage)
-    {
-        var data = Harness.NewFolder();
-        File.WriteAllText(Path.Combine(data, "game.json"), JsonUtility.ToJson(storage));
-        return data;
-    }
-
     static GameStorage Save(int level, int score, params int[] ballLevels)
     {
         return new GameStorage { level = level, scoreBI = score, ball_levels = ballLevels, tutorial_upgrades = false, tutorial_unlocks = false, tutorial_booster = false };
@@ -42,7 +34,7 @@ public class ProgressTests
         var save = Save(2, 1000, 0, 1);
         save.level_saved_id = 2;
         save.level_spots_v3 = Spots((1, 14, 1000), (1, 15, 1000), (1, 16, 1000));
-        var gs = Harness.Start(Saved(save));
+        var gs = Harness.Start(Harness.Folder(save));
 
         Harness.Play("click UIBallPanel(Clone) 1", "wait 1");
         Assert.Equal(2, gs.world.BallLevel(1));
@@ -64,7 +56,7 @@ public class ProgressTests
     [Fact]
     public void ABallAtItsAutoLevelGetsAutoSpotsThatItsBallsFillByThemselves()
     {
-        var gs = Harness.Start(Saved(Save(2, 0, 0, 10, 9)));
+        var gs = Harness.Start(Harness.Folder(Save(2, 0, 0, 10, 9)));
         var screen = Harness.Play("screen");
 
         Assert.Contains("ball panel 1: Red 10 | 20 | 345 | AUTO", screen);
@@ -88,7 +80,7 @@ public class ProgressTests
         var save = Save(2, 0, 0, 1, 1, 1);
         save.level_saved_id = 2;
         save.level_spots_v3 = Spots((1, 15, 6), (2, 11, 1000), (3, 19, 1000));
-        var gs = Harness.Start(Saved(save));
+        var gs = Harness.Start(Harness.Folder(save));
         var screen = Harness.Play("screen");
         Assert.Equal("booster score: Boost | Score x2", Booster(screen, "score"));
         Assert.Null(Booster(screen, "color"));
@@ -148,7 +140,7 @@ public class ProgressTests
     {
         var save = Save(2, 30, 0, 2);
         save.tutorial_unlocks = true;
-        var gs = Harness.Start(Saved(save));
+        var gs = Harness.Start(Harness.Folder(save));
         var screen = Harness.Play("wait 2", "screen");
         Assert.Contains("state LevelPaused", screen);
         Assert.Contains("tutorial: Tap to unlock a new colour", screen);
@@ -171,7 +163,7 @@ public class ProgressTests
     {
         var save = Save(3, 0, 0, 1, 1, 1, 1);
         save.tutorial_booster = true;
-        var gs = Harness.Start(Saved(save));
+        var gs = Harness.Start(Harness.Folder(save));
         Assert.DoesNotContain("tutorial:", Harness.Play("screen"));
 
         var screen = Harness.Play("click uiLevelTimePopup", "wait 2", "screen");
@@ -229,7 +221,7 @@ public class ProgressTests
     [Fact]
     public void ABoostRunsForItsDurationThenWaitsItsHoldAndAdTimeMovesBothOnlyWithinTwoMinutes()
     {
-        var gs = Harness.Start(Saved(Save(2, 0, 0, 1)));
+        var gs = Harness.Start(Harness.Folder(Save(2, 0, 0, 1)));
         var now = GameStorage.getTimestamp();
         var score = BoostManager.score;
 
@@ -268,7 +260,7 @@ public class ProgressTests
         var save = Save(2, 5, 0, 1);
         save.level_saved_id = 2;
         save.level_spots_v3 = Spots((1, 14, 1000), (1, 15, 1000), (1, 16, 1000));
-        var gs = Harness.Start(Saved(save));
+        var gs = Harness.Start(Harness.Folder(save));
 
         Harness.Play("click UIBallPanel(Clone) 1");
         Assert.Equal(1, gs.world.BallLevel(1));

@@ -29,15 +29,6 @@ public class ServicesTests : IDisposable
 
     string LogSince(int mark) => log.ToString().Substring(mark);
 
-    static string Save(GameStorage storage, string data = null)
-    {
-        data = data ?? Harness.NewFolder();
-        File.WriteAllText(Path.Combine(data, "game.json"), JsonUtility.ToJson(storage));
-        return data;
-    }
-
-    static GameStorage Stored(string data) => JsonUtility.FromJson<GameStorage>(File.ReadAllText(Path.Combine(data, "game.json")));
-
     /// <summary>Past the tutorials, balls 1 to 3 bought (the score booster is open), score to spend.</summary>
     static GameStorage ThreeBalls() => new GameStorage
     {
@@ -63,11 +54,11 @@ public class ServicesTests : IDisposable
 
         var mark = Mark();
         Harness.Play("click soundToggle", "click vibrationToggle");
-        Assert.False(Stored(data).soundEnabled);
-        Assert.False(Stored(data).vibroEnabled);
+        Assert.False(Harness.Stored(data).soundEnabled);
+        Assert.False(Harness.Stored(data).vibroEnabled);
         Assert.DoesNotContain("TapticPlugin", LogSince(mark));
         Harness.Play("click vibrationToggle");
-        Assert.True(Stored(data).vibroEnabled);
+        Assert.True(Harness.Stored(data).vibroEnabled);
         Assert.Contains("TapticPlugin: MediumFeedback", LogSince(mark));
 
         screen = Harness.Play("click leaderboard", "wait 1", "screen");
@@ -81,12 +72,12 @@ public class ServicesTests : IDisposable
     [Fact]
     public void NoAdsPurchaseLeavesAdsOnWhenUnpaidAndTurnsThemOffWhenPaid()
     {
-        var data = Save(ThreeBalls());
+        var data = Harness.Folder(ThreeBalls());
         var gs = Harness.Start(data);
         var bottom = gs.uiBottomPanel.GetComponent<RectTransform>();
         var screen = Harness.Play("click uiSettingsButton", "wait 1", "click noAds", "wait 1", "click UIBallPanel(Clone) 2", "wait 2", "screen");
         Assert.Contains("Purchaser: OnPurchaseFailed: FAIL. Product: 'noads', PurchaseFailureReason: PaymentDeclined", log.ToString());
-        Assert.False(Stored(data).noAdsEnabled);
+        Assert.False(Harness.Stored(data).noAdsEnabled);
         Assert.Contains("banner: up", screen);
         Assert.Equal(0, bottom.anchoredPosition.y);
         Assert.Contains("MoPub: showing interstitial", log.ToString());
@@ -101,7 +92,7 @@ public class ServicesTests : IDisposable
             UnityPurchasing.testPaid = false;
         }
         Assert.Contains("Purchaser: ProcessPurchase: PASS. Product: 'noads'", log.ToString());
-        Assert.True(Stored(data).noAdsEnabled);
+        Assert.True(Harness.Stored(data).noAdsEnabled);
         Assert.Contains("banner: hidden", screen);
         Assert.Equal(-110, bottom.anchoredPosition.y);
     }
@@ -109,19 +100,19 @@ public class ServicesTests : IDisposable
     [Fact]
     public void RatePopupShowsOnceAtItsLevelAndRateOpensTheStorePage()
     {
-        var data = Save(LastSpotOfLevelFour(ThreeBalls()));
+        var data = Harness.Folder(LastSpotOfLevelFour(ThreeBalls()));
         Harness.Start(data);
         var screen = Harness.Play("touch 0 1.2 6", "screen");
         Assert.Contains("popup uiRatePopup: Enjoying the game? | Please rate us in the store. It helps a lot! | Rate", screen);
-        Assert.True(Stored(data).reviewRequestShowed);
+        Assert.True(Harness.Stored(data).reviewRequestShowed);
         screen = Harness.Play("click rate", "wait 1", "screen");
         Assert.Contains("OpenURL http://play.google.com/store/apps/details?id=com.brararel.ballscontrol", log.ToString());
         Assert.DoesNotContain("uiRatePopup", screen);
 
-        Save(LastSpotOfLevelFour(Stored(data)), data);
+        Harness.Folder(LastSpotOfLevelFour(Harness.Stored(data)), data);
         Harness.Start(data);
         Assert.DoesNotContain("uiRatePopup", Harness.Play("touch 0 1.2 6", "screen"));
-        Assert.Equal(5, Stored(data).level);
+        Assert.Equal(5, Harness.Stored(data).level);
     }
 
     [Fact]
@@ -152,7 +143,7 @@ public class ServicesTests : IDisposable
     {
         var save = LastSpotOfLevelFour(ThreeBalls());
         save.reviewRequestShowed = true;
-        Harness.Start(Save(save));
+        Harness.Start(Harness.Folder(save));
         Harness.Play("wait 3");
         Assert.True((bool)typeof(GameCenterManager).GetField("initDone", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 
@@ -165,7 +156,7 @@ public class ServicesTests : IDisposable
     [Fact]
     public void AdsShowABannerVideosAfterUpgradesAndRewardedAdsForBoostsUntilNoAdsIsBought()
     {
-        var gs = Harness.Start(Save(ThreeBalls()));
+        var gs = Harness.Start(Harness.Folder(ThreeBalls()));
         Assert.Contains("banner: up", Harness.Play("screen"));
         var mark = Mark();
         var screen = Harness.Play("click UIBallPanel(Clone) 2", "wait 2", "screen");
@@ -187,7 +178,7 @@ public class ServicesTests : IDisposable
 
         var noAds = ThreeBalls();
         noAds.noAdsEnabled = true;
-        Harness.Start(Save(noAds));
+        Harness.Start(Harness.Folder(noAds));
         mark = Mark();
         screen = Harness.Play("click UIBallPanel(Clone) 2", "wait 2", "screen");
         Assert.Contains("banner: hidden", screen);
@@ -200,7 +191,7 @@ public class ServicesTests : IDisposable
     {
         var save = ThreeBalls();
         save.ball_levels = new[] { 0, 1, 1 };
-        var gs = Harness.Start(Save(save));
+        var gs = Harness.Start(Harness.Folder(save));
         var done = 0;
         AdsManager.Show("video", "t", () => done++);
         Assert.Equal(1, done);
@@ -248,7 +239,7 @@ public class ServicesTests : IDisposable
     [Fact]
     public void WithAdsOffEveryAdCompletesAtOnceAndNoBannerShows()
     {
-        var gs = Harness.Start(Save(ThreeBalls()));
+        var gs = Harness.Start(Harness.Folder(ThreeBalls()));
         // No build of the game has ads off; this makes the running one such a build.
         BuildSettings.instance.adsEnabled = false;
         typeof(AdsManager).GetField("isEnabled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
@@ -267,7 +258,7 @@ public class ServicesTests : IDisposable
     [Fact]
     public void TimeSpentInAnAdMovesRunningBoostsOnWhenUnderTwoMinutes()
     {
-        var data = Save(ThreeBalls());
+        var data = Harness.Folder(ThreeBalls());
         var gs = Harness.Start(data);
         Harness.Play("click UIBoosterPanel(Clone)");
         var end = gs.storage.BoostEndAt(1);
@@ -275,8 +266,8 @@ public class ServicesTests : IDisposable
         BoostManager.AddTimeToRunning(119);
         BoostManager.AddTimeToRunning(120);
         BoostManager.AddTimeToRunning(0);
-        Assert.Equal(end + 119, Stored(data).boosts_start_v3[1]);
-        Assert.Equal(hold + 119, Stored(data).boosts_hold_v3[1]);
+        Assert.Equal(end + 119, Harness.Stored(data).boosts_start_v3[1]);
+        Assert.Equal(hold + 119, Harness.Stored(data).boosts_hold_v3[1]);
     }
 
     [Fact]

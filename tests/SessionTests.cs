@@ -15,18 +15,6 @@ public class SessionTests
         return new GameStorage { tutorial = 0, tutorial_upgrades = false, tutorial_unlocks = false, tutorial_booster = false, level = 2 };
     }
 
-    static string Folder(GameStorage storage)
-    {
-        var data = Harness.NewFolder();
-        File.WriteAllText(Path.Combine(data, "game.json"), JsonUtility.ToJson(storage));
-        return data;
-    }
-
-    static GameStorage Saved(string data)
-    {
-        return JsonUtility.FromJson<GameStorage>(File.ReadAllText(Path.Combine(data, "game.json")));
-    }
-
     static string Day(int days)
     {
         return DateTime.Now.AddDays(days).ToString(DateFormat);
@@ -46,7 +34,7 @@ public class SessionTests
         storage.scoreBI = 10;
         storage.lastSavedTime = GameStorage.getTimestamp(false) - 1800;
         storage.worlds_last_saved_time = new[] { 0, storage.lastSavedTime };
-        var data = Folder(storage);
+        var data = Harness.Folder(storage);
         var gs = Harness.Start(data);
 
         // 30 minutes x 5 balls a spot x ball 1's multiplier 1 / 60.
@@ -56,8 +44,8 @@ public class SessionTests
 
         Assert.False(gs.uiPopup.activeSelf);
         Assert.Equal("310", gs.world.Score().ToString());
-        Assert.Equal(310, (int)Saved(data).scoreBI);
-        Assert.Equal(0, (int)Saved(data).offlineCollectValue);
+        Assert.Equal(310, (int)Harness.Stored(data).scoreBI);
+        Assert.Equal(0, (int)Harness.Stored(data).offlineCollectValue);
     }
 
     [Fact]
@@ -67,7 +55,7 @@ public class SessionTests
         storage.ball_levels = new[] { 0, 3 };
         storage.dailyBonusStart = Day(-2);
         storage.dailyBonusUpdate = Day(-1);
-        var gs = Harness.Start(Folder(storage));
+        var gs = Harness.Start(Harness.Folder(storage));
 
         Assert.Contains("popup uiDailyBonusPopup: DAILY BONUS / Come back every day to multiply your income | Collect | Day 1 | x2",
             Harness.Play("screen"));
@@ -86,7 +74,7 @@ public class SessionTests
         var storage = Played();
         storage.scoreBI = 2000;
         storage.ball_levels = new[] { 0, 1, 1, 1, 1 };
-        var data = Folder(storage);
+        var data = Harness.Folder(storage);
         var gs = Harness.Start(data);
         Assert.False(gs.uiWorldNotification.activeSelf);
 
@@ -104,18 +92,18 @@ public class SessionTests
         Assert.Contains("ball panel 1: Mercury", screen);
         Assert.Equal(3, gs.spots.Count(s => s.ball.world == 2));
         Assert.False(gs.uiWorldNotification.activeSelf);
-        Assert.True(Saved(data).worlds_opened[2]);
-        Assert.Equal(2, Saved(data).level);
-        Assert.Equal(400, (int)Saved(data).scoreBI);
+        Assert.True(Harness.Stored(data).worlds_opened[2]);
+        Assert.Equal(2, Harness.Stored(data).level);
+        Assert.Equal(400, (int)Harness.Stored(data).scoreBI);
     }
 
     [Fact]
     public void ARestartResumesTheSavedLevelWithItsSpotsAndGoals()
     {
-        var data = Folder(Played());
+        var data = Harness.Folder(Played());
         Harness.Start(data, 3);
         Harness.Play("wait 2", "touch 0 1.2 1.5", "wait 2");
-        var saved = Saved(data);
+        var saved = Harness.Stored(data);
         Assert.Equal(2, saved.level_saved_id);
         Assert.True(saved.scoreBI > 0);
         Assert.Contains(saved.level_spots_v3, s => s.score > 0);
@@ -135,7 +123,7 @@ public class SessionTests
     [Fact]
     public void DailyBonusCountsTheStreakCapsItAtSevenAndRestartsAfterAGap()
     {
-        var data = Folder(Played());
+        var data = Harness.Folder(Played());
         var gs = Harness.Start(data);
 
         gs.storage.dailyBonusStart = Day(-3);
@@ -164,7 +152,7 @@ public class SessionTests
         gs.storage.dailyBonusStart = "yesterday";
         gs.CalcDailyBonus();
         Assert.False(gs.uiDailyBonusPopup.activeSelf);
-        Assert.Equal(DateTime.Now.Date, DateTime.ParseExact(Saved(data).dailyBonusStart, DateFormat, null).Date);
+        Assert.Equal(DateTime.Now.Date, DateTime.ParseExact(Harness.Stored(data).dailyBonusStart, DateFormat, null).Date);
         Assert.Equal(gs.storage.dailyBonusStart, gs.storage.dailyBonusUpdate);
         Assert.Equal(2 * 5 * 2, (int)gs.storage.dailyBonusSavedBI);
     }
@@ -190,7 +178,7 @@ public class SessionTests
         var storage = Played();
         // Ball 1 at level 1 with a daily multiplier of 12 earns 5 x 12 / 60 = 1 a second.
         storage.dailyBonusSavedBI = 12;
-        var gs = Harness.Start(Folder(storage));
+        var gs = Harness.Start(Harness.Folder(storage));
         var capped = 120 * 60;
 
         Assert.Equal(0, Resume(gs, 50));
@@ -207,21 +195,21 @@ public class SessionTests
     {
         var storage = Played();
         storage.ball_levels = new[] { 0, 1, 1, 1, 1 };
-        var gs = Harness.Start(Folder(storage));
+        var gs = Harness.Start(Harness.Folder(storage));
         Assert.False(GameWorldManager.IsUnlocked(2));
         Assert.False(gs.uiWorldNotification.activeSelf);
         Assert.Contains("Planets | Unlock the Orange ball to open | Locked | Galaxies | Coming in a future update | Coming soon",
             Harness.Play("click uiWorldButton", "wait 1", "screen"));
 
         storage.ball_levels = new[] { 0, 1, 1, 1, 1, 1 };
-        gs = Harness.Start(Folder(storage));
+        gs = Harness.Start(Harness.Folder(storage));
         Assert.True(GameWorldManager.IsUnlocked(2));
         Assert.True(gs.uiWorldNotification.activeSelf);
         var screens = string.Concat(Enumerable.Range(0, 20).Select(i => Harness.Play("wait 0.5", "screen")));
         Assert.DoesNotContain("A new world is open!", screens);
 
         storage.worlds_opened = new[] { false, false, true };
-        gs = Harness.Start(Folder(storage));
+        gs = Harness.Start(Harness.Folder(storage));
         Assert.True(GameWorldManager.IsUnlocked(2));
         Assert.False(gs.uiWorldNotification.activeSelf);
     }
