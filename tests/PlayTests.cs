@@ -93,7 +93,8 @@ public class PlayTests
             {
                 var p = (Vector2)b.transform.position;
                 var size = b.settings.size;
-                if (seen.Add(b.uid) && Mathf.Abs(p.x) >= Ball.clipRightTop.x) fromSides++;
+                // A ball starts at most one size beyond the edge and may have moved one step in before it is seen.
+                if (seen.Add(b.uid) && Mathf.Abs(p.x) >= Ball.clipRightTop.x - size / 2) fromSides++;
                 // Once in, a ball stays in: it bounces off the edges.
                 if (Within(p, 0)) inside.Add(b.uid);
                 else Assert.DoesNotContain(b.uid, inside);
