@@ -36,6 +36,7 @@ public class LTDescr
     internal bool pingPong;
     internal float? from;
     internal Func<float?, Action<float>> begin;
+    internal float lastValue;
     private Action<float> apply;
     private LeanTweenType ease = LeanTweenType.linear;
     private Action<float> onUpdate;
@@ -90,10 +91,8 @@ public class LTDescr
     {
         if (apply == null) return;
         apply(ratio);
-        if (onUpdate != null) onUpdate(LastValue);
+        if (onUpdate != null) onUpdate(lastValue);
     }
-
-    internal float LastValue;
 
     static float Ease(LeanTweenType ease, float t)
     {
@@ -155,8 +154,8 @@ public class LeanTween : MonoBehaviour
             var start = from ?? get();
             return r =>
             {
-                tween.LastValue = start + (to - start) * r;
-                set(tween.LastValue);
+                tween.lastValue = start + (to - start) * r;
+                set(tween.lastValue);
             };
         });
         return tween;

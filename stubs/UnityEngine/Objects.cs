@@ -193,7 +193,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return _transform; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return _activeSelf; } internal set { _activeSelf = value; } }
 
         public bool activeInHierarchy

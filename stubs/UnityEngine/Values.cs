@@ -1,5 +1,6 @@
 // Stand-in for the game engine's value types and maths (UnityEngine): vectors, colours, gradients, rectangles, random.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -211,24 +212,23 @@ namespace UnityEngine
 
         public Color Evaluate(float time)
         {
-            var c = colorKeys[0].color;
-            for (var i = 1; i < colorKeys.Length; i++)
-            {
-                var k0 = colorKeys[i - 1];
-                var k1 = colorKeys[i];
-                if (time >= k1.time) c = k1.color;
-                else if (time > k0.time) c = Color.Lerp(k0.color, k1.color, (time - k0.time) / (k1.time - k0.time));
-            }
-            var a = alphaKeys[0].alpha;
-            for (var i = 1; i < alphaKeys.Length; i++)
-            {
-                var k0 = alphaKeys[i - 1];
-                var k1 = alphaKeys[i];
-                if (time >= k1.time) a = k1.alpha;
-                else if (time > k0.time) a = k0.alpha + (k1.alpha - k0.alpha) * (time - k0.time) / (k1.time - k0.time);
-            }
-            c.a = a;
+            var c = Sample(colorKeys.Select(k => (k.time, k.color)).ToArray(), time, Color.Lerp);
+            c.a = Sample(alphaKeys.Select(k => (k.time, k.alpha)).ToArray(), time, (a, b, t) => a + (b - a) * t);
             return c;
+        }
+
+        /// <summary>The value at the time, interpolated between the keys on either side of it.</summary>
+        static T Sample<T>((float time, T value)[] keys, float time, Func<T, T, float, T> lerp)
+        {
+            var v = keys[0].value;
+            for (var i = 1; i < keys.Length; i++)
+            {
+                var k0 = keys[i - 1];
+                var k1 = keys[i];
+                if (time >= k1.time) v = k1.value;
+                else if (time > k0.time) v = lerp(k0.value, k1.value, (time - k0.time) / (k1.time - k0.time));
+            }
+            return v;
         }
     }
 
