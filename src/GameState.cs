@@ -941,7 +941,6 @@ public class GameState : MonoBehaviour
         {
             Messages.instance.RunBoosterTutorial();
             storage.tutorial_booster = false;
-            storage.Save();
         }
         Debug.Log("spots count after init = " + spots.Count);
 

@@ -182,6 +182,18 @@ public class ProgressTests
         Assert.False(Messages.instance.blockTap);
         Harness.Play("click UIBoosterPanel(Clone) 2", "wait 1");
         Assert.True(gs.storage.BoostEndAt(2) > 0);
+
+        // A start an hour after the last save, with the tutorial pending, still shows the time away.
+        save = Save(4, 0, 0, 1, 1, 1, 1);
+        save.tutorial_booster = true;
+        save.tutorial = 0;
+        save.lastSavedTime = GameStorage.getTimestamp(false) - 3600;
+        save.worlds_last_saved_time = new[] { 0, save.lastSavedTime };
+        Harness.Start(Harness.Folder(save));
+        screen = Harness.Play("wait 2", "screen");
+        Assert.Contains("tutorial: Tap the booster to double your score", screen);
+        Assert.Contains("popup uiPopup: Welcome back!", screen);
+        Assert.Contains("\"tutorial_booster\":false", SavedFile());
     }
 
     [Fact]
