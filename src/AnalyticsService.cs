@@ -101,6 +101,7 @@ public class GameEvent
             {
                 Debug.Log("Bad response from analytics backend");
             }
+            www.Dispose();
         }
     }
 }

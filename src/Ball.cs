@@ -553,7 +553,7 @@ bool wasTargetSpot = false;
             lastCollidedSpot = collidedSpot;
 
             Physics2D.IgnoreCollision(coll.collider, coll.otherCollider);
-            ignoredColliders.Add(coll.otherCollider);
+            ignoredColliders.Add(coll.collider);
         }
     }
 
@@ -585,7 +585,7 @@ bool wasTargetSpot = false;
             if (shouldIgnore)
             {
                 Physics2D.IgnoreCollision(coll.collider, coll.otherCollider);
-                ignoredColliders.Add(coll.otherCollider);
+                ignoredColliders.Add(coll.collider);
             } else {
                 Vector3 wall;
                 // Both balls of a pair use the same axis, from the higher uid's position toward

@@ -1269,7 +1269,7 @@ public class GameState : MonoBehaviour
                         // distance. A size of 4 gives 4 within reach.
                         var radiussqr = spots[j].settings.size_autopull * spots[j].settings.size_autopull / 4;
                         if (magnetRadius > 0)
-                            radiussqr = magnetRadius;
+                            radiussqr = magnetRadius * magnetRadius;
 
                         var spotFirstDist = (balls[i].transform.position - spots[j].transform.position).sqrMagnitude;
                         // Auto balls are drawn to auto spots at any distance; the closest one
@@ -1523,7 +1523,7 @@ public class GameState : MonoBehaviour
             left++;
         if (BoostManager.flood.AvaliableIn() == 0)
             left++;
-        foreach (var bs in uiBallPanelPrefab.GetComponentsInChildren<UIBoosterPanelScript>())
+        foreach (var bs in uiBoosterScrollView.GetComponentsInChildren<UIBoosterPanelScript>())
         {
             bs.Refresh();
         }
@@ -1705,9 +1705,9 @@ public class GameState : MonoBehaviour
             int end_score_booster = Math.Min(storage.BoostEndAt(BoostManager.score.settings.id),
                 GameStorage.getTimestamp(true));
             // If a score booster was still running after the last save, extra time is added: the
-            // booster minutes left (capped at its duration) × (value − 1).
+            // booster seconds left (capped at its duration) × (value − 1).
             int extraTime =
-                Math.Min(BoostManager.score.settings.duration / 60, (end_score_booster - storage.lastSavedTime) / 60);
+                Math.Min(BoostManager.score.settings.duration, end_score_booster - storage.lastSavedTime);
             if (extraTime > 0)
             {
                 Debug.Log("Extra time for score bonus " + extraTime);

@@ -76,9 +76,8 @@ public class GameWorld : IGameWorld {
 		return balls;
 	}
 	public BallSettings GetBall(int ball) {
-		// Looks up the level by the world id, not by the ball number, so the settings level may
-		// differ from BallLevel(ball); GetBall(ball, level) takes an explicit level.
-		int ball_level = BallLevel(id);
+		// The settings of the ball at its own level; GetBall(ball, level) takes an explicit level.
+		int ball_level = BallLevel(ball);
 		return GameSettings.instance.GetBall(balls, ball, ball_level);
 	}
 	public BallSettings GetBall(int ball, int level) {

@@ -58,13 +58,13 @@ public class GameWorldManager {
 			GameCenterManager.SaveAchievement("ACHIEVEMENT_WORLD2_OPENED_ID");
 		}
 
-		// The flag is written and saved only when the array must grow to hold this index.
+		// The array grows to hold this index when it must; the flag is then written and saved.
 		if (GameState.instance.storage.worlds_opened.Length <= world) {
 
 			Array.Resize(ref GameState.instance.storage.worlds_opened, world + 1);
-			GameState.instance.storage.worlds_opened[world] = true;
-			GameState.instance.storage.Save();
 		}
+		GameState.instance.storage.worlds_opened[world] = true;
+		GameState.instance.storage.Save();
 
 		UpdateUI();
 	}

@@ -16,6 +16,8 @@ public class ScoreBall: MonoBehaviour {
 
   public void Run(Vector3 pos, float size){
     gameObject.SetActive(true);
+    orderSwitched = false;
+    GetComponent<SpriteRenderer>().sortingOrder = GameState.instance.scoreBallPrefab.GetComponent<SpriteRenderer>().sortingOrder;
     float radius = Random.Range(0f, size / 2);
     float angle = Random.Range(0f, 6.28f);
     transform.position = pos + new Vector3(radius*Mathf.Sin(angle), radius*Mathf.Cos(angle));

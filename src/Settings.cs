@@ -140,14 +140,17 @@ public class BallSettings {
   private Int32 _GoalLastLevel = -1;
   private Int32 _GoalLastBallLevel = -1;
   private BigInteger _GoalLast;
+  private System.Numerics.BigInteger _GoalLastDailyBonus = 0;
   public BigInteger Goal(){
     var ball_level = GameState.instance.world.BallLevel(id);
-    if(_GoalLastLevel == GameState.instance.world.Level() && _GoalLastBallLevel == ball_level){return _GoalLast;}
+    var daily = GameState.instance.storage.GetDailyBonusCoefficient();
+    if(_GoalLastLevel == GameState.instance.world.Level() && _GoalLastBallLevel == ball_level && _GoalLastDailyBonus == daily){return _GoalLast;}
 
     _GoalLast = WaveMultiplier(ball_level) * bGoal;
 
     _GoalLastLevel = GameState.instance.world.Level();
     _GoalLastBallLevel = ball_level;
+    _GoalLastDailyBonus = daily;
     return _GoalLast;
   }
 

@@ -56,9 +56,8 @@ public class Spot: MonoBehaviour
     ball = GameState.instance.world.GetBall(ballId);
     position = new Vector2(settings.x, settings.y);
     
-    // Integer division: Screen.width / Screen.height truncates, so this is 0 for any portrait
-    // screen and the branch runs whenever width < height.
-    if (Screen.width / Screen.height < 375f/667f)
+    // Only screens narrower than the 375:667 reference are scaled and shifted.
+    if (1f * Screen.width / Screen.height < 375f/667f)
     {
       // Example: 750x1500 gives 0.5 / 0.5622 ≈ 0.889, so x positions are squeezed toward the
       // centre on narrower screens.

@@ -75,7 +75,7 @@ public class UILevelBonusPopup : MonoBehaviour {
 
             float delay_skip_button = GameSettings.instance.ads_settings.level_skip_button_delay;
 
-            if (!AdsManager.IsAvailable(GameSettings.instance.ads_settings.offline_collectx2_ads)) {
+            if (!AdsManager.IsAvailable(GameSettings.instance.ads_settings.level_bonusx2_ads)) {
                 GameEvent.DefaultCommit("ads_unavailable_level_bonus");
                 // No ad available means no reason to hold back the plain collect button.
                 delay_skip_button = 0f;
@@ -118,7 +118,7 @@ public class UILevelBonusPopup : MonoBehaviour {
         if (GameState.instance.storage.noAdsEnabled) {
             ClickCollectDone(false);
         } else {
-            AdsManager.Show(GameSettings.instance.ads_settings.offline_collectx2_ads, "level_bonus_collectx2", () => {
+            AdsManager.Show(GameSettings.instance.ads_settings.level_bonusx2_ads, "level_bonus_collectx2", () => {
                 ClickCollectDone(false);
             }, () =>
             {

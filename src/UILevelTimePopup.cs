@@ -70,7 +70,7 @@ public class UILevelTimePopup : MonoBehaviour {
         LeanTween.textAlpha(textBottom.rectTransform, 1f, 0.7f).setDelay(show_delay).setLoopPingPong().setEase(LeanTweenType.easeOutQuart);
 
         // The fail ad starts when the tap prompt begins to appear.
-        LeanTween.delayedCall(show_delay, () => {
+        LeanTween.delayedCall(textBottom.gameObject, show_delay, () => {
             AdsManager.Show(GameSettings.instance.ads_settings.level_fail, "level_fail", () =>
             {
             });

@@ -20,8 +20,8 @@ public class UITools
             return ((float)num * 1f / 1000).ToString("G3") + "k";
         }
 
-        // int values of a million and up are all shown in "m", e.g. 2500000 becomes "2.5m".
-        return ((float)num * 1f / 1000000).ToString("G3") + "m";
+        // A million and up is shown as the BigInteger is, e.g. 2500000 becomes "2.5m".
+        return NumberToText(new BigInteger(num));
     }
 
     public static string NumberToText(BigInteger num)

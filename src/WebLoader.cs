@@ -57,6 +57,7 @@ public class WebLoader
 		}else{
 			Debug.Log ("Can't store " + www.error);
 		}
+		www.Dispose ();
 	}
 
 	public IEnumerator BackgroundUpdate ()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -55,6 +56,13 @@ public class PlayTests
     static int Count(GameState gs, int ball)
     {
         return gs.balls.Count(b => b.ballEnabled && b.settings.id == ball);
+    }
+
+    /// <summary>The balls that Physics2D still keeps from touching another collider.</summary>
+    static IEnumerable<Ball> SetAside()
+    {
+        var pairs = (IEnumerable<(Collider2D, Collider2D)>)typeof(Physics2D).GetField("ignored", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        return pairs.Select(p => p.Item1.GetComponent<Ball>()).Where(b => b != null);
     }
 
     /// <summary>Runs the action and returns what the game logged meanwhile.</summary>
@@ -111,7 +119,7 @@ public class PlayTests
 
         // The last spot of ball 1 bursts: the balls of ball 1 burst with it, those of ball 2 fly on.
         var red = gs.spots.Single(s => s.ball.id == 1);
-        Touch(0, 1.2f);
+        Touch(0, 1.7f);
         Assert.True(RunUntil(() => !red.isActive(), 10));
         Input.SetTouches();
         var flying = 0;
@@ -123,6 +131,8 @@ public class PlayTests
         Engine.Frame();
         Assert.True(flying > 0);
         Assert.Equal(0, Count(gs, 1));
+        // A burst ball goes back to the pool with every contact it set aside (its spot's, other balls') restored.
+        Assert.DoesNotContain(SetAside(), b => !b.ballEnabled);
         Engine.Run(3);
         Assert.Equal(0, Count(gs, 1));
         Assert.True(Count(gs, 2) > 0);
@@ -170,10 +180,13 @@ public class PlayTests
             level = 6, level_saved_id = 6, ball_levels = new[] { 0, 5, 5, 3 }, reviewRequestShowed = true,
             level_spots_v3 = new[] { SavedSpot(1, 15, 5) }
         });
+        // The config's offline earnings x2 is a video; the level bonus x2 keeps its own rewarded ad.
+        File.WriteAllText(Path.Combine(data, "webloader_config_1.0.cache"), File.ReadAllText(Path.Combine(Resources.folder, "config_1.0.json"))
+            .Replace("\"offline_collectx2_ads\": \"incentivized\"", "\"offline_collectx2_ads\": \"video\""));
         var gs = Start(data);
         var log = Logged(() =>
         {
-            Touch(0, 1.2f);
+            Touch(0, 1.7f);
             Assert.True(RunUntil(() => gs.world.Level() == 7, 10));
             Input.SetTouches();
             Engine.Run(2.5f);
@@ -187,7 +200,7 @@ public class PlayTests
         Assert.Contains("popup uiLevelBonusPopup: 300 | Level bonus | Collect | Collect x2", screen);
 
         var score = gs.world.Score();
-        Assert.Equal("clicked collectX2\n", Harness.Play("click collectX2"));
+        Assert.Contains("MoPub: showing rewarded video", Logged(() => Assert.Equal("clicked collectX2\n", Harness.Play("click collectX2"))));
         Assert.True(RunUntil(() => gs.spots.Count == 9, 5));
         Assert.Equal(score + 300, gs.world.Score());
         Assert.Contains("Level 7", Harness.Play("screen"));
@@ -242,8 +255,10 @@ public class PlayTests
         Assert.Equal("60", blue.WaveMultiplier(10, 1).ToString());
         Assert.Equal("114", blue.WaveMultiplier(19, 1).ToString());
         Assert.Equal("240", blue.WaveMultiplier(20, 1).ToString());
+        Assert.Equal("3", red.Goal().ToString());
         gs.storage.dailyBonusSavedBI = 5;
         Assert.Equal("1200", blue.WaveMultiplier(20, 1).ToString());
+        Assert.Equal("15", red.Goal().ToString());
         Assert.Equal("240", GameSettings.instance.balls2[1].WaveMultiplier(20, 1).ToString());
     }
 

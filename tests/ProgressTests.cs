@@ -62,7 +62,7 @@ public class ProgressTests
         Assert.Contains("ball panel 1: Red 10 | 20 | 345 | AUTO", screen);
         Assert.True(gs.world.BallAuto(1));
         Assert.False(gs.world.BallAuto(2));
-        var autoPlaces = GameSettings.instance.spots1.Where(s => s.is_auto_spot == 1).Select(s => new Vector2(s.x, s.y - 0.5f)).ToList();
+        var autoPlaces = GameSettings.instance.spots1.Where(s => s.is_auto_spot == 1).Select(s => new Vector2(s.x, s.y)).ToList();
         var autoSpots = gs.spots.Where(s => s.isAutoSpot && s.ball.id == 1).ToList();
         Assert.Equal(2, autoSpots.Count);
         Assert.All(autoSpots, s => Assert.Contains((Vector2)s.transform.position, autoPlaces));
@@ -93,7 +93,7 @@ public class ProgressTests
         Assert.Equal("boost_2", icon.sprite.name);
         Assert.Equal(1f, icon.color.a);
 
-        Harness.Play("touch 0 1.2 4");
+        Harness.Play("touch 0 1.7 4");
         Assert.Equal("12", gs.world.Score().ToString());
 
         gs.storage.SetBoostEndAt(1, now - 1);

@@ -35,7 +35,7 @@ public class ServicesTests : IDisposable
         scoreBI = 5000, ball_levels = new[] { 0, 1, 1, 1 }, tutorial_upgrades = false, tutorial_unlocks = false, tutorial_booster = false
     };
 
-    /// <summary>Level 4 with one saved spot of goal 1 left, at (0, 1.2).</summary>
+    /// <summary>Level 4 with one saved spot of goal 1 left, at (0, 1.7).</summary>
     static GameStorage LastSpotOfLevelFour(GameStorage storage)
     {
         storage.level = storage.level_saved_id = 4;
@@ -102,7 +102,7 @@ public class ServicesTests : IDisposable
     {
         var data = Harness.Folder(LastSpotOfLevelFour(ThreeBalls()));
         Harness.Start(data);
-        var screen = Harness.Play("touch 0 1.2 6", "screen");
+        var screen = Harness.Play("touch 0 1.7 6", "screen");
         Assert.Contains("popup uiRatePopup: Enjoying the game? | Please rate us in the store. It helps a lot! | Rate", screen);
         Assert.True(Harness.Stored(data).reviewRequestShowed);
         screen = Harness.Play("click rate", "wait 1", "screen");
@@ -111,7 +111,7 @@ public class ServicesTests : IDisposable
 
         Harness.Folder(LastSpotOfLevelFour(Harness.Stored(data)), data);
         Harness.Start(data);
-        Assert.DoesNotContain("uiRatePopup", Harness.Play("touch 0 1.2 6", "screen"));
+        Assert.DoesNotContain("uiRatePopup", Harness.Play("touch 0 1.7 6", "screen"));
         Assert.Equal(5, Harness.Stored(data).level);
     }
 
@@ -147,7 +147,7 @@ public class ServicesTests : IDisposable
         Harness.Play("wait 3");
         Assert.True((bool)typeof(GameCenterManager).GetField("initDone", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 
-        Harness.Play("touch 0 1.2 6", "wait 3", "click UIBoosterPanel(Clone)", "click uiSettingsButton", "wait 1", "click leaderboard",
+        Harness.Play("touch 0 1.7 6", "wait 3", "click UIBoosterPanel(Clone)", "click uiSettingsButton", "wait 1", "click leaderboard",
             "wait 1", "click uiSettingsButton", "wait 1", "click achievements");
         Assert.Contains("Social: leaderboards: LEADERBOARD_WORLD1_ID = 5", log.ToString());
         Assert.Contains("Social: achievements: ACHIEVEMENT_ID_SCORE = 100", log.ToString());

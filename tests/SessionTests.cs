@@ -102,7 +102,7 @@ public class SessionTests
     {
         var data = Harness.Folder(Played());
         Harness.Start(data, 3);
-        Harness.Play("wait 2", "touch 0 1.2 1.5", "wait 2");
+        Harness.Play("wait 2", "touch 0 1.7 1.5", "wait 2");
         var saved = Harness.Stored(data);
         Assert.Equal(2, saved.level_saved_id);
         Assert.True(saved.scoreBI > 0);
@@ -185,8 +185,9 @@ public class SessionTests
         Assert.InRange(Resume(gs, 60), 60, 65);
         Assert.Equal(capped, Resume(gs, 3 * 60 * 60));
         Assert.Equal(capped, Resume(gs, 3 * 60 * 60, -10));
-        Assert.Equal(capped, Resume(gs, 3 * 60 * 60, 59));
-        Assert.True(Resume(gs, 3 * 60 * 60, 60) > capped);
+        // A score booster (x2) running on after the save adds its seconds left, up to its 60 s.
+        Assert.Equal(capped + 59, Resume(gs, 3 * 60 * 60, 59));
+        Assert.Equal(capped + 60, Resume(gs, 3 * 60 * 60, 90));
         Assert.False(gs.uiPopup.activeSelf);
     }
 
@@ -212,6 +213,15 @@ public class SessionTests
         gs = Harness.Start(Harness.Folder(storage));
         Assert.True(GameWorldManager.IsUnlocked(2));
         Assert.False(gs.uiWorldNotification.activeSelf);
+
+        // Flags saved with the second world's slot unset: visiting it sets and saves it.
+        storage.worlds_opened = new[] { false, false, false };
+        var data = Harness.Folder(storage);
+        gs = Harness.Start(data);
+        Assert.True(gs.uiWorldNotification.activeSelf);
+        Harness.Play("click uiWorldButton", "wait 1", "click world2", "wait 1");
+        Assert.False(gs.uiWorldNotification.activeSelf);
+        Assert.True(Harness.Stored(data).worlds_opened[2]);
     }
 
     [Fact]

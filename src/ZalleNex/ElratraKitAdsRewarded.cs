@@ -18,6 +18,8 @@ namespace ZalleNex
         
         private bool runFetch = false;
         
+        private int _shows = 0;
+        
         /// <summary>
         /// Static so the global MoPub rewarded setup runs once however many units are created.
         /// </summary>
@@ -84,6 +86,7 @@ namespace ZalleNex
         {
             Debug.Log("Displaying rewarded video for ad unit " + _adUnit);
 
+            _shows++;
             MoPub.showRewardedVideo(_adUnit);
 
             // Cleared at show time so the fallback in IsLoaded does not report the ad just played.
@@ -209,9 +212,10 @@ namespace ZalleNex
             
             Debug.Log("Rewarded video closed for ad unit " + _adUnit);
 
-            // The result depends on event order: if the close arrives before the reward, the
-            // caller hears false and the later reward finds no callback.
-            Complete(false);
+            // The reward may arrive after the close, so the caller hears false only if no reward
+            // has come a second later and no other video has been shown since.
+            var shows = _shows;
+            LeanTween.delayedCall(1f, () => { if (shows == _shows) Complete(false); });
         }
 
         private void OnMoPubLeavingApplicationEvent(string adUnit)
