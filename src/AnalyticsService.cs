@@ -26,7 +26,7 @@ public class GameEvent
         // Ids start at 1 and restart with each app session, since the counter is static.
         id = _id++;
         eventName = name;
-        client_time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+        client_time = DateTime.Now.ToString(GameConstants.timeFormat);
         device_id = SystemInfo.deviceUniqueIdentifier;
         device_os = SystemInfo.operatingSystem;
         device_name = SystemInfo.deviceModel;

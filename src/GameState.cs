@@ -531,7 +531,7 @@ public class GameState : MonoBehaviour
         List<int> placeVariants = new List<int>(GetLevelColors());
         // Share = floor((9 − auto spots) / queued colors). With 2 auto spots and 3 colors,
         // floor(7/3) = 2 spots per color.
-        int limit = Mathf.FloorToInt((9 - spots.FindAll((Spot s) => s.isAutoSpot).Count) / (float)ballColorQueue.Count);
+        int limit = Mathf.FloorToInt((GameConstants.spotCount - spots.FindAll((Spot s) => s.isAutoSpot).Count) / (float)ballColorQueue.Count);
         placeVariants.RemoveAll((int color) =>
             world.BallAuto(color) || limit <= spots.FindAll((Spot s) => s.ball.id == color).Count);
         if (placeVariants.Count > 0)
@@ -806,11 +806,11 @@ public class GameState : MonoBehaviour
                 // At most one auto spot per residue class (ball id mod 3). For each class it takes
                 // the highest unlocked auto ball, walking j down from colors/3, so there are up to
                 // 3 auto spots.
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < GameConstants.colorGroup; i++)
                 {
-                    for (int j = colors / (3); j >= 0; j--)
+                    for (int j = colors / GameConstants.colorGroup; j >= 0; j--)
                     {
-                        var ball = j * 3 + i;
+                        var ball = j * GameConstants.colorGroup + i;
                         if (world.BallLevel(ball) <= 0) continue;
                         if (!world.BallAuto(ball) || autoSpots.Count <= 0) continue;
                         var id = Random.Range(0, autoSpots.Count);
@@ -832,7 +832,7 @@ public class GameState : MonoBehaviour
 
                 // Fills the level up to 9 spots in total. PlaceRandomSpot may place none when no
                 // color qualifies.
-                for (int i = c; i < 9;i++)
+                for (int i = c; i < GameConstants.spotCount;i++)
                 {
                     TryToPlaceSpot();
                 }
@@ -1022,7 +1022,7 @@ public class GameState : MonoBehaviour
     bool TryToPlaceSpot()
     {
         // 9 is the spot cap, the same as the fill loop in InitLevel.
-        if (9 > spots.Count)
+        if (GameConstants.spotCount > spots.Count)
         {
             PlaceRandomSpot();
             return true;
@@ -1102,7 +1102,7 @@ public class GameState : MonoBehaviour
         // The daily bonus dates are set on first run only; an empty start marks a new save.
         if (storage.dailyBonusStart == String.Empty)
         {
-            storage.dailyBonusStart = storage.dailyBonusUpdate = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            storage.dailyBonusStart = storage.dailyBonusUpdate = System.DateTime.Now.ToString(GameConstants.timeFormat);
         }
 
         UIInit();
@@ -1657,12 +1657,12 @@ public class GameState : MonoBehaviour
         DateTime dss;
         try
         {
-            dsu = DateTime.ParseExact(storage.dailyBonusUpdate, "yyyy-MM-dd HH:mm:ss", null).Date;
-            dss = DateTime.ParseExact(storage.dailyBonusStart, "yyyy-MM-dd HH:mm:ss", null).Date;
+            dsu = DateTime.ParseExact(storage.dailyBonusUpdate, GameConstants.timeFormat, null).Date;
+            dss = DateTime.ParseExact(storage.dailyBonusStart, GameConstants.timeFormat, null).Date;
         }
         catch
         {
-            storage.dailyBonusStart = storage.dailyBonusUpdate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            storage.dailyBonusStart = storage.dailyBonusUpdate = DateTime.Now.ToString(GameConstants.timeFormat);
             storage.Save();
             return;
         }
@@ -1674,10 +1674,10 @@ public class GameState : MonoBehaviour
             // 1.
             if (diff > 1)
             {
-                storage.dailyBonusStart = storage.dailyBonusUpdate = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss");
+                storage.dailyBonusStart = storage.dailyBonusUpdate = DateTime.Now.AddDays(-1).ToString(GameConstants.timeFormat);
             }
 
-            dss = DateTime.ParseExact(storage.dailyBonusStart, "yyyy-MM-dd HH:mm:ss", null).Date;
+            dss = DateTime.ParseExact(storage.dailyBonusStart, GameConstants.timeFormat, null).Date;
             int diffWeek = DateTime.Now.Date.Subtract(dss).Days;
 
             // Streak days are capped at 7.

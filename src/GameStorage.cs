@@ -79,7 +79,7 @@ public class GameStorage
     public int level_time_attempt = 0;
     public int level_time_last = 0;
     public bool[] worlds_opened = new bool[0];
-    public int level_last_spots_count = 9;
+    public int level_last_spots_count = GameConstants.spotCount;
     
     public bool soundEnabled = true;
     public bool vibroEnabled = true;

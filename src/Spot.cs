@@ -85,7 +85,7 @@ public class Spot: MonoBehaviour
     {
       // Auto zones also take every lower id in steps of 3 (ball 7 checks 7, 4, 1) that is itself
       // auto and passes CanAttract; this walk must match the one in the renderers' SetColor.
-      for (var i = ball.id; i > 0; i -= 3)
+      for (var i = ball.id; i > 0; i -= GameConstants.colorGroup)
       {
         if (!GameState.instance.world.BallAuto(i)) continue;
         // CanAttract reads isAutoSpot, so isAutoSpot must be set before this loop.
@@ -135,7 +135,7 @@ public class Spot: MonoBehaviour
     {
       if(isAutoSpotPrimaryColorOnly) return otherBall == ball.id;
       // Ids with the same remainder mod 3 count as one colour family for auto zones.
-      return otherBall % 3 == ball.id % 3;
+      return otherBall % GameConstants.colorGroup == ball.id % GameConstants.colorGroup;
     }
     return otherBall == ball.id;
   }

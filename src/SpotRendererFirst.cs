@@ -95,7 +95,7 @@ public class SpotRendererFirst : MonoBehaviour, ISpotRenderer
           backgroundSectorsSprite.materials[0].SetColor("_Color" + (countAutoSpot), newColor);
         }
 
-        i -= 3;
+        i -= GameConstants.colorGroup;
       }
       
       backgroundSectorsSprite.materials[0].SetFloat("_Alpha", 1f);
@@ -319,7 +319,7 @@ public class SpotRendererFirst : MonoBehaviour, ISpotRenderer
     var soundIndex = indexPlayedShort % soundsCount;
     // The sounds array is laid out as three blocks of 6, one per id % 3 family, so it needs 18
     // clips.
-    soundIndex += soundsCount * (spot.ball.id % 3);
+    soundIndex += soundsCount * (spot.ball.id % GameConstants.colorGroup);
     var source = GetComponent<AudioSource>();
     source.PlayOneShot(sounds[soundIndex]);
   }

@@ -89,7 +89,7 @@ public class SpotRendererSpace : MonoBehaviour, ISpotRenderer
           mainSprite.materials[0].SetTexture("_Planet" + countAutoSpot,  GameWorldObjects.instance.getPlanetSprite(i).texture);
         }
 
-        i -= 3;
+        i -= GameConstants.colorGroup;
       }
       
       mainSprite.materials[0].SetInt("_ColorsCount", countAutoSpot);
@@ -294,7 +294,7 @@ public class SpotRendererSpace : MonoBehaviour, ISpotRenderer
     var soundsCount = 8;
     var soundIndex = indexPlayedShort % soundsCount;
     // Example: id 5 with counter 11 gives 11 % 8 + 8*2 = 19.
-    soundIndex += soundsCount * (spot.ball.id % 3);
+    soundIndex += soundsCount * (spot.ball.id % GameConstants.colorGroup);
     var source = GetComponent<AudioSource>();
     source.PlayOneShot(sounds[soundIndex]);
   }

@@ -105,7 +105,7 @@ public class UIDailyBonusPopup : MonoBehaviour {
 
         // Multiplies the saved multiplier by the bonus for that day count.
         GameState.instance.storage.dailyBonusSavedBI = GameState.instance.storage.dailyBonusSavedBI * GameSettings.instance.GetDailyBonus(diff);
-        GameState.instance.storage.dailyBonusUpdate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+        GameState.instance.storage.dailyBonusUpdate = DateTime.Now.ToString(GameConstants.timeFormat);
         GameState.instance.storage.notificationWaitStart = false;
 
         GameEvent.DefaultCommit("dailybonus_collect");
