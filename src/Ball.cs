@@ -364,7 +364,7 @@ public class Ball : MonoBehaviour
     }
     private bool checkSpot(Spot spot)
     {
-        return checkSpot(spot, (Vector2)transform.position);
+        return checkSpot(spot, transform.position);
     }
     /// <summary>
     /// A spot accepts the ball only while Active. It must then match the ball's id, or the color
@@ -411,7 +411,7 @@ public class Ball : MonoBehaviour
                 BigInteger reward = spot.reward;
                 if (BoostManager.IsScore) 
                 {
-                    reward *= (BigInteger)BoostManager.score.value;
+                    reward *= BoostManager.score.value;
                 }
                 // This is read before AddScore so the tween counts up from the pre-award score.
                 BigInteger startScore = GameState.instance.world.Score();

@@ -348,7 +348,7 @@ public class GameState : MonoBehaviour
         uiMessageCanvasGroup = GameObject.Find("UIMessageCanvasGroup").GetComponent<CanvasGroup>();
         uiBottomMessage.GetComponent<Text>().text = String.Empty;
         uiTutorialUpgrade.GetComponentInChildren<Text>().text = String.Empty;
-        scorePosition = (Vector2)scoreText.gameObject.transform.position;
+        scorePosition = scoreText.gameObject.transform.position;
 
         // Applies only at exactly this resolution; every other screen keeps the prefab height of
         // the top bar.
@@ -869,7 +869,7 @@ public class GameState : MonoBehaviour
                                                            (instance.world.Settings().balls_count_auto / c));
                             var ballSettings = spots[i].ball;
                             var level = world.BallLevel(ballSettings.id);
-                            var wave = (BigInteger)onetime * ballSettings.WaveMultiplier(level);
+                            var wave = onetime * ballSettings.WaveMultiplier(level);
                             spots[i].goal = spots[i].reward = wave;
                             spots[i].ResetSpot();
                             goalSum -= wave;

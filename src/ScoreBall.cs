@@ -9,7 +9,7 @@ public class ScoreBall: MonoBehaviour {
   private static Color lastSpotColor = Color.white;
 
   public static ScoreBall NewScoreBall(){
-    GameObject newScoreBall = Instantiate(GameState.instance.scoreBallPrefab) as GameObject;
+    GameObject newScoreBall = Instantiate(GameState.instance.scoreBallPrefab);
     newScoreBall.SetActive(false);
     return newScoreBall.GetComponent<ScoreBall>();
   }
@@ -34,8 +34,8 @@ public class ScoreBall: MonoBehaviour {
     force += localForce * Time.deltaTime;
     force = force.normalized;
 
-    Debug.DrawLine(transform.position, (Vector3)((Vector2)transform.position + localForce), Color.red);
-    Debug.DrawLine(transform.position, (Vector3)((Vector2)transform.position + force), Color.green);
+    Debug.DrawLine(transform.position, (Vector2)transform.position + localForce, Color.red);
+    Debug.DrawLine(transform.position, (Vector2)transform.position + force, Color.green);
 
     transform.Translate(force * Time.deltaTime * 15);
     if(!orderSwitched){
@@ -50,7 +50,7 @@ public class ScoreBall: MonoBehaviour {
       if(lastCancel < Time.time - 0.1f) {
         LeanTween.cancel(lastTween);
         RectTransform text = GameState.instance.scoreText.GetComponent<RectTransform>();
-        float scoreCount = (float)GameState.instance.world.Score().ToString().Length;
+        float scoreCount = GameState.instance.world.Score().ToString().Length;
         float scoreScale = Mathf.Clamp(1.2f - (scoreCount - 4) / 7 * 0.15f, 1.05f, 1.2f);
         text.localScale = Vector3.one * scoreScale;
         lastTween = LeanTween.scale(text, Vector3.one, 0.15f).setEase(LeanTweenType.easeInCirc).id;

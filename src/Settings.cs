@@ -308,7 +308,7 @@ public class CommonSettings {
   public Int32 world2_unlock_ball;
 
   public BigInteger LevelGoal(Int32 level){
-    return (int)Mathf.RoundToInt(level_goal * Mathf.Pow(level_goal_coefficient, level-1));
+    return Mathf.RoundToInt(level_goal * Mathf.Pow(level_goal_coefficient, level-1));
   }
 
   public float Pull(Int32 level){

@@ -382,7 +382,7 @@ public class Spot: MonoBehaviour
   public int isPassedSpot(Vector2 objPosition, float objRadius)
   {
     if ((position-objPosition).sqrMagnitude 
-                <= ((float)(size/2 - objRadius) * (size/2 - objRadius)) )
+                <= ((size/2 - objRadius) * (size/2 - objRadius)) )
     {
       return 1;
     }

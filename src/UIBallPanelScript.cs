@@ -290,7 +290,7 @@ public class UIBallPanelScript : MonoBehaviour
         LeanTween.value(this.gameObject,0,100,0.4f).setOnUpdate(delegate(float val) {
             // Interpolates in whole percent steps; for example, going from 10 to 30 at val 50
             // gives 10 + 20*50/100 = 20.
-            System.Numerics.BigInteger currentNum = multOld + (((delta * (System.Numerics.BigInteger)Mathf.RoundToInt(val))/(System.Numerics.BigInteger)100));
+            System.Numerics.BigInteger currentNum = multOld + delta * Mathf.RoundToInt(val) / 100;
             
             if(currentNum > 1) {
                 uiMuliplier.text = UITools.NumberToText2(currentNum);

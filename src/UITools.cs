@@ -17,7 +17,7 @@ public class UITools
         if (num < 1000000)
         {
             // G3 keeps three significant digits, e.g. 12345 becomes "12.3k".
-            return ((float)num * 1f / 1000).ToString("G3") + "k";
+            return (num * 1f / 1000).ToString("G3") + "k";
         }
 
         // A million and up is shown as the BigInteger is, e.g. 2500000 becomes "2.5m".
@@ -38,7 +38,7 @@ public class UITools
         {
             if (val <= 999999)
             {
-                return (((float)BigInteger.ToInt32(val)) * 1f / 1000).ToString("G3") + scales[i];
+                return (BigInteger.ToInt32(val) * 1f / 1000).ToString("G3") + scales[i];
             }
             val = val / 1000;
         }
@@ -62,7 +62,7 @@ public class UITools
         {
             if (refer <= 999999)
             {
-                return (((float)BigInteger.ToInt32(val)) * 1f / 1000).ToString("G3") + scales[i];
+                return (BigInteger.ToInt32(val) * 1f / 1000).ToString("G3") + scales[i];
             }
             val = val / 1000;
             refer = refer / 1000;
@@ -87,16 +87,16 @@ public class UITools
         string valDev;
         if (num < 100000)
         {
-            valNum = ((float)num * 1f / 1000).ToString("G2") + "k";
+            valNum = (num * 1f / 1000).ToString("G2") + "k";
             valDev = (num / 1000).ToString("G2") + "k";
         } else
         if (num < 1000000)
         {
-            valNum = ((float)num * 1f / 1000).ToString("G3") + "k";
+            valNum = (num * 1f / 1000).ToString("G3") + "k";
             valDev = (num / 1000).ToString("G3") + "k";
         } else
         {
-            valNum = ((float)num * 1f / 1000000).ToString("G2") + "m";
+            valNum = (num * 1f / 1000000).ToString("G2") + "m";
             valDev = (num / 1000000).ToString("G2") + "m";
         }
         // When G2 falls into exponent form (e.g. 99999 gives "1E+02k"), the integer-divided form
