@@ -113,7 +113,7 @@ public class Ball : MonoBehaviour
         // These static bounds are shared by all balls. Init and FixedUpdate read them, so this
         // must run first.
         clipLeftBottom = Camera.main.ScreenToWorldPoint(minLeft);
-        clipRightTop = Camera.main.ScreenToWorldPoint(maxRight);;
+        clipRightTop = Camera.main.ScreenToWorldPoint(maxRight);
     }
 
     void Awake()
@@ -197,8 +197,6 @@ public class Ball : MonoBehaviour
 
         enabledTime = Time.time;
         
-        var _color = color;
-        _color.a = 0.5f;
         lr.positionCount = 0;
         lr.endWidth = lr.startWidth = unselectedPathWidth;
         lr.endColor = lr.startColor = new Color(1, 1, 1, 0.3f);

@@ -814,7 +814,7 @@ public class GameState : MonoBehaviour
                         if (world.BallLevel(ball) <= 0) continue;
                         if (!world.BallAuto(ball) || autoSpots.Count <= 0) continue;
                         var id = Random.Range(0, autoSpots.Count);
-                        var spot = PlaceSpotWithConfig(ball, autoSpots[id]);
+                        PlaceSpotWithConfig(ball, autoSpots[id]);
                         autoSpots.RemoveAt(id);
                         c++;
                         break;
@@ -826,7 +826,7 @@ public class GameState : MonoBehaviour
                 if (c == 1)
                 {
                     var id = Random.Range(0, autoSpots.Count);
-                    var spot = PlaceSpotWithConfig(spots[0].ball.id, autoSpots[id]);
+                    PlaceSpotWithConfig(spots[0].ball.id, autoSpots[id]);
                     c++;
                 }
 
@@ -1222,7 +1222,6 @@ public class GameState : MonoBehaviour
             if (skipTimerUntil < Time.time)
             {
                 levelTimeLimit -= Time.deltaTime;
-                var seconds = Mathf.Round(levelTimeLimit * 10) / 10;
                 uiTimerPanel.GetComponentInChildren<Image>().fillAmount =
                     levelTimeLimit / GetLevelTimeLimit();
             }

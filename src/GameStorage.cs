@@ -214,9 +214,7 @@ public class GameStorage
             Debug.Log(e);
         }
         // all data init
-        GameStorage gs2 = new GameStorage();
-        
-        return gs2;
+        return new GameStorage();
     }
     
     public void Save() {

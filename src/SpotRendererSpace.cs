@@ -215,8 +215,6 @@ public class SpotRendererSpace : MonoBehaviour, ISpotRenderer
   public void HoldEnd()
   {
     StopLong();
-    var tempColor = lastFlashColor;
-    tempColor.a = 0.3f;
   }
   
   public void HoldUnlock()

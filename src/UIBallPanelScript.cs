@@ -251,9 +251,7 @@ public class UIBallPanelScript : MonoBehaviour
         var cost = nbc.Cost(new_ball_level);
         
         // Needs both enough score and, except for ball 1, a level above 0 on the previous ball.
-        bool obj = cost <= GameState.instance.world.Score() && (ball == 1 || GameState.instance.world.BallLevel(this.ball-1) > 0);
-        
-        return obj;
+        return cost <= GameState.instance.world.Score() && (ball == 1 || GameState.instance.world.BallLevel(this.ball-1) > 0);
     }
     
     

@@ -147,7 +147,6 @@ public class UIBoosterPanelScript : MonoBehaviour
             uiLock.color = colorAlpha;
             if (AdsManager.IsEnabled ()) {
                 uiAds.color = Color.white;
-                uiBoostText.text = uiBoostText.text;
                 // Narrower caption area leaves room for the ads badge; every other state resets it
                 // to -35.
                 uiBoostTextRT.offsetMax = new Vector2(-68f, -187f);
