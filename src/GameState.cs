@@ -213,11 +213,11 @@ public class GameState : MonoBehaviour
                 {
                     obj.SetActive(true);
                     obj.transform.position = new Vector2(Random.Range(-4f, 4f), Random.Range(-6f, 6f));
-                    var ball = obj.GetComponent<ParticleSystem>();
-                    var main = ball.main;
+                    var particle = obj.GetComponent<ParticleSystem>();
+                    var main = particle.main;
                     var newColor = world.GetBall(Random.Range(1, 10)).Color();
                     main.startColor = new ParticleSystem.MinMaxGradient(newColor);
-                    ball.Play();
+                    particle.Play();
                 }
             });
         }

@@ -172,9 +172,9 @@ public class Spot: MonoBehaviour
     if (lockHold > 0) return;
     
     // Limits the touch bump to once per 0.1 s while a finger stays down.
-    if (lastBbb < Time.time)
+    if (nextTouchTime < Time.time)
     {
-      lastBbb = Time.time + 0.1f;
+      nextTouchTime = Time.time + 0.1f;
       spotRenderer.Touch();
     }
 
@@ -364,7 +364,7 @@ public class Spot: MonoBehaviour
     spotRenderer.Flash(color);
   }
 
-  private float lastBbb = 0;
+  private float nextTouchTime = 0;
   
   private float nextPulsarChange;
 

@@ -257,19 +257,19 @@ public class SpotRendererFirst : MonoBehaviour, ISpotRenderer
   public void Render()
   {
     var desired = 0f;
-    var cspeed = 0.35f;
+    var pulseSize = 0.35f;
     var speed = 2f;
-    var quizm = 5f;
+    var pulseSlowdown = 5f;
     if (BoostManager.magneto != null && BoostManager.magneto.Boosted())
     {
-      quizm = 1.5f;
+      pulseSlowdown = 1.5f;
     }
     
     if (spot.startHold == 0)
     {
-      // Idle pulse: the period is 2*0.35*quizm s (3.5 s, or 1.05 s under magneto), adding 0 to
-      // 0.35 to size.
-      desired = spot.size + Mathf.Abs(cspeed - (Time.time/quizm % (2*cspeed)));
+      // Idle pulse: the period is 2*pulseSize*pulseSlowdown s (3.5 s, or 1.05 s under magneto),
+      // adding 0 to 0.35 to size.
+      desired = spot.size + Mathf.Abs(pulseSize - (Time.time/pulseSlowdown % (2*pulseSize)));
     } else {
       var holdTime = Time.time - spot.startHold;
       if (holdTime < GameState.instance.world.Settings().hold_delay)

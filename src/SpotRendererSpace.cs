@@ -229,17 +229,17 @@ public class SpotRendererSpace : MonoBehaviour, ISpotRenderer
   public void Render()
   {
     var desired = 0f;
-    var cspeed = 0.35f;
+    var pulseSize = 0.35f;
     var speed = 2f;
-    var quizm = 5f;
+    var pulseSlowdown = 5f;
     if (BoostManager.magneto != null && BoostManager.magneto.Boosted())
     {
-      quizm = 1.5f;
+      pulseSlowdown = 1.5f;
     }
     
     if (spot.startHold == 0)
     {
-      desired = spot.size + Mathf.Abs(cspeed - (Time.time/quizm % (2*cspeed)));
+      desired = spot.size + Mathf.Abs(pulseSize - (Time.time/pulseSlowdown % (2*pulseSize)));
     } else {
       var holdTime = Time.time - spot.startHold;
       if (holdTime < GameState.instance.world.Settings().hold_delay)
@@ -256,13 +256,13 @@ public class SpotRendererSpace : MonoBehaviour, ISpotRenderer
 
     if (spot.isAutoSpot)
     {
-      var rt = 1f;
+      var halfPeriod = 1f;
       // Triangle wave 0..1 with a 2 s period that drives the pulse of the auto backgrounds.
-      var ttm = (Mathf.Abs((rt - Time.time % (rt*2)) / rt));
+      var wave = (Mathf.Abs((halfPeriod - Time.time % (halfPeriod*2)) / halfPeriod));
       backgroundAuto1.transform.localEulerAngles =new Vector3(0, 0, Time.time * 120);
       backgroundAuto2.transform.localEulerAngles =new Vector3(0, 0, -Time.time * 120);
-      backgroundAuto1.transform.localScale = Vector3.one * (1f + 0.2f * ttm);
-      backgroundAuto2.transform.localScale = Vector3.one * (1f + 0.15f * ttm);
+      backgroundAuto1.transform.localScale = Vector3.one * (1f + 0.2f * wave);
+      backgroundAuto2.transform.localScale = Vector3.one * (1f + 0.15f * wave);
     }
     // Scale change is capped at speed*deltaTime per frame.
     currentScale += Mathf.Clamp(desired - currentScale, -Time.deltaTime * speed, Time.deltaTime * speed);
