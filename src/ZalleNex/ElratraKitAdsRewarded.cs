@@ -112,7 +112,7 @@ namespace ZalleNex
           {
             return MoPub.hasRewardedVideo(_adUnit);
           }
-          catch (System.Exception ex)
+          catch (System.Exception)
           {
             // Falls back to the last state seen from the load and show events.
             return _loaded;
